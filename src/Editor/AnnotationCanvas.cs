@@ -44,6 +44,26 @@ internal sealed class AnnotationCanvas : Grid
         Opacity = 0.95
     };
 
+    /// <summary>
+    /// Takes the capture in physical pixels and the DPI scale of its monitor; image and overlay
+    /// are sized pixels / scale in DIPs, so the capture shows at its real size.
+    /// </summary>
+    public AnnotationCanvas(BitmapSource bitmap, double dpiScale)
+    {
+        _baseBitmap = bitmap;
+        _dpiScale = dpiScale;
+        double width = bitmap.PixelWidth / dpiScale, height = bitmap.PixelHeight / dpiScale;
+        _baseImage = new Image { Source = bitmap, Width = width, Height = height, Stretch = Stretch.Fill };
+        // The transparent background makes the empty overlay hit-testable, so drawing starts anywhere.
+        _overlay = new Canvas { Width = width, Height = height, Background = Brushes.Transparent, ClipToBounds = true };
+        Children.Add(_baseImage);
+        Children.Add(_overlay);
+        _overlay.MouseLeftButtonDown += OnMouseDown;
+        _overlay.MouseMove += OnMouseMove;
+        _overlay.MouseLeftButtonUp += OnMouseUp;
+        _overlay.MouseRightButtonDown += OnDeleteRequested;
+    }
+
     public ToolMode CurrentTool
     {
         get => _currentTool;

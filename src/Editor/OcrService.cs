@@ -81,7 +81,7 @@ internal static class OcrService
         // WinRT BitmapDecoder.
         using var ms = new System.IO.MemoryStream();
         var encoder = new System.Windows.Media.Imaging.PngBitmapEncoder();
-        encoder.Frames.Add(BitmapFrame.Create(image));
+        encoder.Frames.Add(System.Windows.Media.Imaging.BitmapFrame.Create(image));
         encoder.Save(ms);
 
         var bytes = ms.ToArray();

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Effects;
@@ -22,6 +23,7 @@ internal sealed partial class ToolbarControl : Border
     private readonly Dictionary<ToolMode, Border> _toolButtons = new();
     private Border? _activeToolButton;
     private readonly Border _fillToggle;
+    private Border? _activeSwatch;
     private bool _fillOn;
 
     // Jedes Werkzeug nur EINMAL – Rechteck und Ellipse sind ein wechselndes Werkzeug.
@@ -44,7 +46,7 @@ internal sealed partial class ToolbarControl : Border
     public ToolbarControl()
     {
         // Global UI-Schrift (Segoe UI Variable • Inter-Fallback).
-        FontFamily = new FontFamily("Segoe UI Variable,Segoe UI,Inter,Arial");
+        TextElement.SetFontFamily(this, new FontFamily("Segoe UI Variable,Segoe UI,Inter,Arial"));
         _root = new StackPanel { Orientation = Orientation.Horizontal, VerticalAlignment = VerticalAlignment.Center };
         Child = _root;
         Visibility = Visibility.Hidden;
@@ -64,8 +66,8 @@ internal sealed partial class ToolbarControl : Border
         AddSeparator();
         AddAction(Icons.Undo, "Rückgängig (Strg+Z)", () => UndoRequested?.Invoke());
         AddAction(Icons.Redo, "Wiederholen (Strg+Y)", () => RedoRequested?.Invoke());
-        AddAction(Icons.OcrCopy, "Erkenne Text im Bild (OCR) & kopiere ihn", () => OcrCopyRequested?.Invoke());
-        AddAction(Icons.Eye, "Sensible Bereiche erkennen & schwärzen (Smart-Unredactable)", () => SmartRedactionRequested?.Invoke());
+        AddAction(Icons.TextCopy, "Erkenne Text im Bild (OCR) & kopiere ihn", () => OcrCopyRequested?.Invoke());
+        AddAction(Icons.Redaction, "Sensible Bereiche erkennen & schwärzen (Smart-Unredactable)", () => SmartRedactionRequested?.Invoke());
         AddSeparator();
         AddAction(Icons.Frame, "Rand hinzufügen (Zum Hervorheben)", () => FrameRequested?.Invoke());
         AddAction(Icons.Pin, "Aufpinnen (schwebend oben im Vordergrund)", () => PinRequested?.Invoke());
@@ -296,6 +298,29 @@ internal sealed partial class ToolbarControl : Border
         _fillOn = !_fillOn;
         FillToggled?.Invoke(_fillOn);
         UpdateFillToggleVisual();
+    }
+
+    private void AddColorSwatch(Color color)
+    {
+        var swatch = new Border
+        {
+            Width = 18,
+            Height = 18,
+            CornerRadius = new CornerRadius(9),
+            Background = new SolidColorBrush(color),
+            BorderBrush = Brushes.Transparent,
+            BorderThickness = new Thickness(2),
+            Margin = new Thickness(3, 0, 3, 0),
+            Cursor = Cursors.Hand
+        };
+        swatch.MouseLeftButtonDown += (_, _) =>
+        {
+            if (_activeSwatch != null) _activeSwatch.BorderBrush = Brushes.Transparent;
+            swatch.BorderBrush = IconActive;
+            _activeSwatch = swatch;
+            RaiseColorChanged(color);
+        };
+        _root.Children.Add(swatch);
     }
 
     private void RaiseColorChanged(Color color)

@@ -33,6 +33,10 @@ namespace Schnapp.Views
         /// -1 means nothing is highlighted, which only occurs while the list is empty.
         /// </summary>
         private int _highlightIndex = -1;
+        /// <summary>
+        /// WPF raises Deactivated while the window closes, and Close() may not be called then.
+        /// </summary>
+        private bool _closing;
 
         public event Action<string>? SnippetChosen;
 
@@ -128,7 +132,8 @@ namespace Schnapp.Views
             _search.TextChanged += (_, _) => Filter();
             PreviewKeyDown += OnKeyDown;
             // Clicking anywhere else closes the palette, and no snippet is chosen.
-            Deactivated += (_, _) => Close();
+            Closing += (_, _) => _closing = true;
+            Deactivated += (_, _) => { if (!_closing) Close(); };
             // Positioning waits for Loaded because clamping uses ActualWidth and ActualHeight,
             // which are only measured by then; with SizeToContent the height depends on the rows.
             Loaded += (_, _) =>
