@@ -219,6 +219,10 @@ internal sealed class AnnotationCanvas : Grid
                 _liveElement = _livePolyline;
                 break;
         }
+        // Boxes start at zero size on the click point, so a click without a drag is caught by the
+        // dot filter in OnMouseUp instead of leaving NaN sizes.
+        if (CurrentTool is ToolMode.Rectangle or ToolMode.Ellipse or ToolMode.Pixelate)
+            UpdateRectLike((Shape)_liveElement!, _dragStart, _dragStart);
 
         // Shapes are positioned by their top-left Margin, which only works with Left/Top
         // alignment.
@@ -459,6 +463,7 @@ internal sealed class AnnotationCanvas : Grid
         var item = _elements[^1];
         _elements.RemoveAt(_elements.Count - 1);
         _overlay.Children.Remove(item);
+        if (ReferenceEquals(item, _selectedElement)) SelectElement(null);
         _redoStack.Push(item);
         RenumberMarkers();
         HistoryChanged?.Invoke();

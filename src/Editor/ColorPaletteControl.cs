@@ -93,8 +93,9 @@ internal sealed class ColorPaletteControl : StackPanel
         {
             // The alpha channel is dropped, so custom colours are always opaque.
             var color = Color.FromRgb(dialog.Color.R, dialog.Color.G, dialog.Color.B);
-            // A custom colour does not change the swatch highlight, so the previously marked
-            // swatch stays outlined.
+            // A custom colour has no swatch of its own, so no swatch stays outlined.
+            if (_selectedSwatch is not null) _selectedSwatch.BorderBrush = Brushes.Transparent;
+            _selectedSwatch = null;
             ColorSelected?.Invoke(color);
             PushRecent(color);
         }
@@ -102,18 +103,23 @@ internal sealed class ColorPaletteControl : StackPanel
 
     private void PushRecent(Color color)
     {
-        // A colour that is already listed is not moved to the front; re-picking it keeps its old
-        // position.
-        if (_recent.Contains(color)) return;
+        // A colour that is already listed moves to the front.
+        _recent.Remove(color);
         _recent.AddFirst(color);
         while (_recent.Count > 5) _recent.RemoveLast();
 
         // The panel is rebuilt from the list each time, so the swatches always match _recent and
-        // its order.
+        // its order; a selected recent swatch is outlined again at its new place in front.
+        bool recentSelected = _selectedSwatch?.Parent == _recentPanel;
         _recentPanel.Children.Clear();
         foreach (var c in _recent)
         {
             _recentPanel.Children.Add(CreateSwatch(c, isRecent: true));
+        }
+        if (recentSelected)
+        {
+            _selectedSwatch = (Border)_recentPanel.Children[0];
+            _selectedSwatch.BorderBrush = Brushes.White;
         }
     }
 

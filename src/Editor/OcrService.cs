@@ -85,7 +85,7 @@ internal static class OcrService
         encoder.Save(ms);
 
         var bytes = ms.ToArray();
-        var random = new Windows.Storage.Streams.InMemoryRandomAccessStream();
+        using var random = new Windows.Storage.Streams.InMemoryRandomAccessStream();
         using (var output = random.GetOutputStreamAt(0))
         {
             var writer = new Windows.Storage.Streams.DataWriter(output);
@@ -100,7 +100,7 @@ internal static class OcrService
         // Writing leaves the position at the end, so it must be rewound before decoding.
         random.Seek(0);
         var decoder = await Windows.Graphics.Imaging.BitmapDecoder.CreateAsync(random);
-        var software = await decoder.GetSoftwareBitmapAsync();
+        using var software = await decoder.GetSoftwareBitmapAsync();
         // The recognizer receives Bgra8 with premultiplied alpha, whatever format the decoder
         // produced.
         return SoftwareBitmap.Convert(software, BitmapPixelFormat.Bgra8, BitmapAlphaMode.Premultiplied);
