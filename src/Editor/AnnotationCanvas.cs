@@ -481,7 +481,7 @@ internal sealed class AnnotationCanvas : Grid
 
     #endregion
 
-    #region Select / Move [F-09]
+    #region Select / Move
 
     private void OnDeleteRequested(object sender, MouseButtonEventArgs e)
     {
@@ -561,7 +561,7 @@ internal sealed class AnnotationCanvas : Grid
 
     #endregion
 
-    #region Externe Pixelzonen (von OCR-Secrets, [F-08])
+    #region Externe Pixelzonen (von OCR-Secrets)
 
     /// <summary>
     /// Schaltet eine Region im aktuell sichtbaren Bild per Pixelation unkenntlich

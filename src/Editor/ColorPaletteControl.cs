@@ -8,7 +8,7 @@ using System.Windows.Media;
 namespace Schnapp.Editor;
 
 /// <summary>
-/// Kompakte Farbauswahl [F-07]: 8 Presets + bis zu 5 zuletzt verwendete + Farbpicker.
+/// Kompakte Farbauswahl: 8 Presets + bis zu 5 zuletzt verwendete + Farbpicker.
 /// </summary>
 internal sealed class ColorPaletteControl : StackPanel
 {
@@ -46,7 +46,7 @@ internal sealed class ColorPaletteControl : StackPanel
         _recentPanel = new StackPanel { Orientation = Orientation.Horizontal, Margin = new Thickness(10, 0, 0, 0) };
         Children.Add(_recentPanel);
 
-        // Farbpicker-Button (gradient) [F-07]
+        // Farbpicker-Button (gradient)
         var pickerButton = new Border
         {
             Width = 22, Height = 22, CornerRadius = new CornerRadius(11),
