@@ -298,7 +298,7 @@ internal sealed class AnnotationCanvas : Grid
         if (_liveElement is null) return;
 
         // Winzige Formen (versehentlicher Klick) verwerfen — Linien/Arrows/Freehand
-        // behalten wir aus Tolleranzgründen auch bei kleiner Box, wenn Punkte gesammelt wurden.
+        // behalten wir aus Toleranzgründen auch bei kleiner Box, wenn Punkte gesammelt wurden.
         var isDotlike = _liveElement is FrameworkElement fe && fe.Width < 3 && fe.Height < 3;
         // Boxes, ellipses and pixel zones under 3×3 DIPs are treated as accidental clicks; arrows
         // and strokes are kept even when tiny.

@@ -151,8 +151,8 @@ internal sealed partial class ToolbarControl : Border
             ToolTip = "Werkzeug wählen",
             Cursor = Cursors.Hand
         };
-        // The ring is built before the hub exists, which is why RefreshHubIcon checks _popupHub
-        // for null but not _hubButton.
+        // The hub exists before the ring is built, and the ring creates _popupHub, so both are set
+        // when RefreshHubIcon runs below.
         _ringPopup = BuildRingPopup();
         _ringPopup.PlacementTarget = _hubButton;
         _ringPopup.Placement = PlacementMode.Center;
